@@ -67,9 +67,12 @@ namespace SyneRel
             System.GC.Collect();
             string filenamedestino = "";
             bool clearformats = false;
-            // A failed read returns null here and the dialog receives it anyway, unlike in
-            // Converte.
+            // Read errors have already been reported through Erro and LastErrorMessage.
             DataSet ds = ReadXmlFile(xmlFileNameOrigem);
+            if (ds == null)
+            {
+                return "";
+            }
 
             frmCPrt2XLS frm = new frmCPrt2XLS(ref ds, SQLServer, SQLDb, SQLAuthMode, SQLLogin, SQLPwd, PrintKey, PrintKeyUser);
             frm.ShowDialog();
@@ -85,13 +88,12 @@ namespace SyneRel
 
             Cursor.Current = Cursors.WaitCursor;
             SetLinCol(ref ds);
-            // The result is not checked, so the target name is returned even when saving failed.
-            // Callers should check LastErrorNum.
+            // A failed save returns "", as a cancel does.
             bool retok = DataSetToXLS(ref ds, filenamedestino, clearformats);
             Cursor.Current = Cursors.Default;
             ds.Dispose();
 
-            return filenamedestino;
+            return retok ? filenamedestino : "";
         }
 
         public bool Converte(string xmlFileNameOrigem, string xlsFilenameDestino)
@@ -137,12 +139,11 @@ namespace SyneRel
                         {
                             Progresso(Final_Line, dt.Rows.Count);
                         }
-                        // Rows come in table order rather than line order, so this stops the rest
-                        // of the current table at the first row past the limit. Later tables are
-                        // still processed.
-                        if (Final_Line > 65536)
+                        // A sheet holds lines 0 to 65535. Rows come in table order rather than line
+                        // order, so a row past the limit is skipped and the rest are still written.
+                        if (Final_Line > 65535)
                         {
-                            break;
+                            continue;
                         }
                         string datatype = row["datatype"].ToString();
                         Object value = row["value"];
