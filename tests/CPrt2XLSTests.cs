@@ -141,9 +141,8 @@ public class CPrt2XLSTests
 
         Assert.Equal(target, ConverteClean("layout.xml", target, true));
 
-        ISheet sheet = Sheet(target);
-        Assert.Equal("Report", sheet.GetRow(0).GetCell(0).StringCellValue);
-        ICell title = sheet.GetRow(0).GetCell(0);
+        ICell title = Sheet(target).GetRow(0).GetCell(0);
+        Assert.Equal("Report", title.StringCellValue);
         Assert.Equal(new object[] { "Arial", 10.0, false, HorizontalAlignment.Center },
                      new object[] { Font(title).FontName, Font(title).FontHeightInPoints, Font(title).IsBold, title.CellStyle.Alignment });
     }
