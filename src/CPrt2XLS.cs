@@ -40,8 +40,14 @@ namespace SyneRel
                 ds = new DataSet();
                 XmlReader xmlfile;
                 xmlfile = XmlReader.Create(xmlFileNameOrigem);
-                ds.ReadXml(xmlfile);
-                xmlfile.Close();
+                try
+                {
+                    ds.ReadXml(xmlfile);
+                }
+                finally
+                {
+                    xmlfile.Close();
+                }
             }
             catch (Exception e)
             {
@@ -222,6 +228,7 @@ namespace SyneRel
                             Erro(2, e.Message);
                         }
                         Cursor.Current = Cursors.Default;
+                        mybook.Dispose();
                         // One bad row abandons the whole conversion and nothing is saved.
                         return false;
 
@@ -248,6 +255,7 @@ namespace SyneRel
                 {
                     Erro(3, e.Message);
                 }
+                mybook.Dispose();
                 return false;
             }
 
