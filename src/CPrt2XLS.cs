@@ -1,11 +1,8 @@
 using System;
-using System.IO;
 using C1.C1Excel;
 using System.Data;
 using System.Drawing;
-using System.Data.SqlClient;
 using System.Windows.Forms;
-using System.Threading;
 using System.Xml;
 
 namespace SyneRel
@@ -123,7 +120,6 @@ namespace SyneRel
 
         private bool DataSetToXLS(ref DataSet ds, string xlsFilenameDestino, bool ClearFormats)
         {
-            string dtsep = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.DateSeparator;
             string dtf = System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortDatePattern;
 
             C1XLBook mybook = new C1XLBook();
