@@ -35,8 +35,7 @@ namespace SyneRel
             try
             {
                 ds = new DataSet();
-                XmlReader xmlfile;
-                xmlfile = XmlReader.Create(xmlFileNameOrigem);
+                XmlReader xmlfile = XmlReader.Create(xmlFileNameOrigem);
                 try
                 {
                     ds.ReadXml(xmlfile);
@@ -166,7 +165,7 @@ namespace SyneRel
                         // alignment and value types are still applied.
                         if (ClearFormats == false)
                         {
-                            fstyle.Font = new Font(fontname, (float)fontsize, fontstyle);
+                            fstyle.Font = new Font(fontname, fontsize, fontstyle);
                         }
                         // Alignment codes are 0 for left, 1 for center and 2 for right. Any other
                         // code falls back to left.
@@ -187,7 +186,7 @@ namespace SyneRel
                             fstyle.AlignHorz = XLAlignHorzEnum.Left;
                         }
 
-                        C1.C1Excel.XLCell cell = mysheet[Final_Line, Final_Column];
+                        XLCell cell = mysheet[Final_Line, Final_Column];
 
                         cell.Style = fstyle;
 
